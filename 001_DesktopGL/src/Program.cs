@@ -1,0 +1,11 @@
+using Microsoft.Xna.Framework;
+
+internal class Program
+{
+    static void Main(string[] args)
+    {
+        // The using block disposes the game after Run returns, releasing its resources.
+        using (var game = new SixChambersDeep.SixChambersGame())
+            game.Run();
+    }
+}
