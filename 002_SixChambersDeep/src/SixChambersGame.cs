@@ -101,7 +101,7 @@ public class SixChambersGame : Game
         using var mapStream = TitleContainer.OpenStream(GymMapPath);
         _flow = new GameFlow(
             LdtkLoader.Load(mapStream),
-            startAtTitle: true,
+            canQuit: true,
             Environment.GetEnvironmentVariable(StartLevelVariable));
     }
 

@@ -12,7 +12,7 @@ public enum SoundCue
     BulletThud, Kick, KickHit, PropThud, PropBreak, EnemyHit, EnemyDie, Fall,
     ArmorClink, ArmorBreak, GhoulWindup, BanditShot, ForemanCharge,
     ForemanCrash, ForemanRoar, ForemanSlam, PlayerHurt, PlayerDie, Explosion,
-    FuseLit, Ignite, LassoThrow, LassoCatch, LanternSwing, PickSwing,
+    FuseLit, Ignite, BrazierLight, LassoThrow, LassoCatch, LanternSwing, PickSwing,
     PickHit, RockBreak, SwitchClick, DoorOpen, Pickup, ToolCycle, GymClear,
     MenuMove, MenuSelect,
 }

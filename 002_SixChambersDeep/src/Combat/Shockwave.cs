@@ -65,13 +65,13 @@ public sealed class Shockwave
     private bool IsGroundUnbroken(Vector2 to, CollisionGrid grid)
     {
         var length = Vector2.Distance(Center, to);
-        // Samples every 4 px from the centre toward the target; any solid, crate or cracked tile
+        // Samples every 4 px from the centre toward the target; any solid, low-cover or cracked tile
         // in between blocks it. Zero length samples just the centre.
         for (var travelled = 0f; travelled <= length; travelled += SampleStep)
         {
             var point = Center + (to - Center) * (length > 0f ? travelled / length : 0f);
             var tile = grid.TileAtPixel(point);
-            if (tile is TileType.Solid or TileType.Crate or TileType.Cracked)
+            if (tile is TileType.Solid or TileType.LowCover or TileType.Cracked)
             {
                 return false;
             }

@@ -200,7 +200,7 @@ public sealed class Cat
         var line = Bounds.Position;
         // Samples every quarter tile, the last exactly at the target; a target where she already
         // stands gives zero samples and is taken.
-        var steps = (int)MathF.Ceiling(Vector2.Distance(line, target) / (MovementRules.TileSize * .25f));
+        var steps = (int)MathF.Ceiling(Vector2.Distance(line, target) / (CollisionGrid.TileSize * .25f));
         for (var step = 1; step <= steps; step++)
         {
             var at = Vector2.Lerp(line, target, (float)step / steps);

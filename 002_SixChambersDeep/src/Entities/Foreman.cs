@@ -84,6 +84,16 @@ public sealed class Foreman : IEnemy, IDoorTrigger
 
     public bool TryConsumeRoar() => Consume(ref _roarPending);
     public bool TryConsumeSlam() => Consume(ref _slamPending);
+
+    /// <summary>Hands over, once, the box a charge crashed into a wall with.</summary>
+    public bool TryConsumeCrash(out Aabb rock)
+    {
+        rock = _crash.GetValueOrDefault();
+        bool crashed = _crash.HasValue;
+        _crash = null;
+        return crashed;
+    }
+
     public void ReceivePull(Vector2 velocity) { }
 
     public void ReceiveKick(KickImpact impact)

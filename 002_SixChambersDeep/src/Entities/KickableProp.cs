@@ -41,7 +41,7 @@ public sealed class KickableProp : IKickable, IShootable, IPullable, ILassoTarge
     /// <summary>
     /// Fragile props break from a shot, flame, pick or wall hit instead of stopping.
     /// </summary>
-    public bool IsFragile => Type is PropType.ClayJar or PropType.Skull;
+    public bool IsFragile => Type is PropType.Crate or PropType.Skull;
 
     /// <summary>
     /// The threshold equals ProjectileSpeed, 60 px/s, compared squared to avoid a square root. A
@@ -95,9 +95,9 @@ public sealed class KickableProp : IKickable, IShootable, IPullable, ILassoTarge
         if (IsDestroyed)
             return;
 
-        if (Type == PropType.Pushable)
+        if (Type == PropType.Barrel)
         {
-            // A pick strike shoves a pushable prop like a kick; every other type takes an impact.
+            // A pick strike shoves a barrel like a kick; every other type takes an impact.
             ReceiveKick(Pick.Impact(facing));
         }
         else

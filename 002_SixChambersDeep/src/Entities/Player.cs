@@ -52,7 +52,7 @@ public sealed class Player : IShootable
     public ShotStance Stance => State switch
     {
         PlayerState.Idle or PlayerState.Walk => StillTime >= KickDuration ? ShotStance.Steady : ShotStance.Moving,
-        PlayerState.Kneel => IsKneeling ? ShotStance.KneelingSettled : ShotStance.KneelingTransition,
+        PlayerState.Kneel => IsKneeling ? ShotStance.Kneeling : ShotStance.Steady,
         _ => ShotStance.Moving,
     };
 

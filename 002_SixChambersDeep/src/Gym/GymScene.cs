@@ -52,7 +52,7 @@ public sealed class GymScene
         Room = new Room(world.Levels[0], Tools);
         _roomEntry = Room.PlayerSpawn
                      ?? throw new InvalidDataException(
-                         $"Level '{world.Levels[0].Identifier}' needs a {Entities.Names.PlayerSpawn} entity.");
+                         $"Level '{world.Levels[0].Identifier}' needs a {Room.PlayerSpawnEntity} entity.");
         Player = new Player(_roomEntry, Tools);
 
         // The developer skip: begin in a named room, carrying what's already
@@ -225,9 +225,9 @@ public sealed class GymScene
             .Where(y => level.Collision[0, y] == TileType.Empty)
             .DefaultIfEmpty(middle)
             .MinBy(y => Math.Abs(y - middle));
-        const float tile = LdtkLoader.GridSize;
+        const float tile = CollisionGrid.TileSize;
         // Centres the player vertically in the chosen tile, one pixel in from the left edge.
-        return new Vector2(1, row * tile + (tile - Player.Height) / 2);
+        return new Vector2(1, row * tile + (tile - Player.HitboxSize) / 2);
     }
 
     private void TryLeaveRoom(Vector2 move)
@@ -261,7 +261,7 @@ public sealed class GymScene
         var here = level.WorldPosition.ToVector2();
         // Probes one player width past the edge from the player's centre, in world space, so the
         // room found is the one directly beyond where the player is crossing.
-        var probe = here + b.Center + outward * Player.Width;
+        var probe = here + b.Center + outward * Player.HitboxSize;
         var next = _world.FindLevelAt(probe);
 
         if (next is null)
@@ -277,8 +277,8 @@ public sealed class GymScene
         var offset = here + b.Position - next.WorldPosition.ToVector2();
         var entry = Vector2.Clamp(offset,
             new Vector2(EntryMargin),
-            new Vector2(next.PixelWidth - Player.Width - EntryMargin,
-                next.PixelHeight - Player.Height - EntryMargin));
+            new Vector2(next.PixelWidth - Player.HitboxSize - EntryMargin,
+                next.PixelHeight - Player.HitboxSize - EntryMargin));
 
         // The player is moved before the slide, so Update only waits out the scroll and does no
         // collision or input until it ends.

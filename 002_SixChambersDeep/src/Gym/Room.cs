@@ -292,7 +292,7 @@ public sealed class Room
         kickables.AddRange(Enemies);
         if (player.ResolveKick(kickables))
         {
-            Hear(SoundCue.Kick, player.KickHitbox.Center);
+            Hear(SoundCue.KickHit, player.KickHitbox.Center);
         }
 
         var pickTargets = new List<IPickTarget>(Props);
@@ -308,7 +308,7 @@ public sealed class Room
 
         if (struck)
         {
-            Hear(SoundCue.Pick, player.PickHitbox.Center);
+            Hear(SoundCue.PickHit, player.PickHitbox.Center);
         }
 
         var burnables = new List<IFlammable>(Braziers);

@@ -42,6 +42,37 @@ internal sealed class SoundWatch
     private bool _hooked;
     private bool _burning;
 
+    /// <summary>
+    /// Takes the snapshot that <see cref="After"/> compares against, at the start of the cycle.
+    /// </summary>
+    public void Before(Room room, Player player)
+    {
+        _playerState = player.State;
+        _health = player.Health;
+        _reloading = player.Revolver.IsReloading;
+        _rounds = player.Revolver.Cylinder.RoundsLoaded;
+        _equipped = player.Tools.Equipped;
+        _hooked = player.Lasso.Hooked is not null;
+        _burning = room.Fire.BurningTiles.Any();
+
+        _enemies.Clear();
+        foreach (IEnemy enemy in room.Enemies)
+        {
+            EnemyBody body = enemy.Body;
+            _enemies[enemy] = new EnemySnapshot(
+                body.Health, body.TimesHit, body.ArmorPlates, body.IsFalling,
+                (enemy as Ghoul)?.State, (enemy as Foreman)?.State);
+        }
+
+        _props.Clear();
+        foreach (KickableProp prop in room.Props)
+            _props[prop] = new PropSnapshot(prop.IsDestroyed, prop.IsProjectile, prop.FuseRemaining is not null);
+
+        _active.Clear();
+        _active.UnionWith(room.Switches.Where(sw => sw.IsActive));
+        _active.UnionWith(room.Braziers.Where(brazier => brazier.IsLit));
+    }
+
     public void After(
         Room room, Player player, int playerBulletsBefore, int enemyBulletsBefore, ICollection<SoundEvent> sounds)
     {
@@ -49,7 +80,7 @@ internal sealed class SoundWatch
 
         foreach (var bullet in room.PlayerBullets.Skip(playerBulletsBefore))
             sounds.Add(new SoundEvent(bullet.Chamber == ChamberType.Brimstone
-                ? SoundCue.BrimstoneLaunch : SoundCue.StandardFire, at));
+                ? SoundCue.BrimstoneShot : SoundCue.Gunshot, at));
 
         foreach (var bullet in room.EnemyBullets.Skip(enemyBulletsBefore))
             sounds.Add(new SoundEvent(SoundCue.BanditShot, bullet.Position));
@@ -60,7 +91,7 @@ internal sealed class SoundWatch
             sounds.Add(new SoundEvent(SoundCue.ReloadStart, at));
 
         if (gun.Cylinder.RoundsLoaded > _rounds)
-            sounds.Add(new SoundEvent(gun.Cylinder.IsFull ? SoundCue.ReloadEnd : SoundCue.ReloadClick, at));
+            sounds.Add(new SoundEvent(gun.Cylinder.IsFull ? SoundCue.ReloadDone : SoundCue.RoundLoaded, at));
 
         if (player.State != _playerState)
         {
@@ -80,10 +111,10 @@ internal sealed class SoundWatch
             sounds.Add(new SoundEvent(SoundCue.ToolCycle, at));
 
         if (player.Lasso.Hooked is { } hooked && !_hooked)
-            sounds.Add(new SoundEvent(SoundCue.LassoHook, hooked.Bounds.Center));
+            sounds.Add(new SoundEvent(SoundCue.LassoCatch, hooked.Bounds.Center));
 
         if (player.Health < _health)
-            sounds.Add(new SoundEvent(player.IsDead ? SoundCue.PlayerDefeated : SoundCue.PlayerHurt, at));
+            sounds.Add(new SoundEvent(player.IsDead ? SoundCue.PlayerDie : SoundCue.PlayerHurt, at));
 
         foreach ((IEnemy enemy, EnemySnapshot before) in _enemies)
         {
@@ -93,7 +124,7 @@ internal sealed class SoundWatch
             if (body.IsFalling && !before.Falling)
                 sounds.Add(new SoundEvent(SoundCue.Fall, place));
             else if (body.Health < before.Health)
-                sounds.Add(new SoundEvent(body.IsDead ? SoundCue.EnemyDefeated : SoundCue.EnemyHurt, place));
+                sounds.Add(new SoundEvent(body.IsDead ? SoundCue.EnemyDie : SoundCue.EnemyHit, place));
             else if (body.TimesHit > before.TimesHit && body.IsArmored)
                 sounds.Add(new SoundEvent(SoundCue.ArmorClink, place));
 
@@ -142,7 +173,7 @@ internal sealed class SoundWatch
 
         // Triggers that have come on since the last cycle.
         foreach (ShootSwitch shot in room.Switches.Where(sw => sw.IsActive && !_active.Contains(sw)))
-            sounds.Add(new SoundEvent(SoundCue.SwitchShot, shot.Bounds.Center));
+            sounds.Add(new SoundEvent(SoundCue.SwitchClick, shot.Bounds.Center));
 
         foreach (Brazier brazier in room.Braziers.Where(brazier => brazier.IsLit && !_active.Contains(brazier)))
             sounds.Add(new SoundEvent(SoundCue.BrazierLight, brazier.Bounds.Center));

@@ -4,7 +4,7 @@ namespace SixChambersDeep.Input;
 public enum ButtonStyle
 {
     /// <summary>The keyboard, or no pad the game has recognized.</summary>
-    Keys,
+    Keyboard,
 
     /// <summary>
     /// Xbox, which is also the layout given to pads the game cannot identify.
@@ -15,5 +15,8 @@ public enum ButtonStyle
     PlayStation,
 
     /// <summary>Nintendo Switch.</summary>
-    Nintendo
+    Nintendo,
+
+    /// <summary>No pad art forced: keyboard hints over the pad's own art.</summary>
+    None
 }

@@ -19,15 +19,3 @@ public enum InputButtons
     /// <summary>Steps the tool cycle backwards.</summary>
     CycleToolBack = 256,
 }
-
-/// <summary>Which set of button prompts to show.</summary>
-public enum ButtonStyle { Keyboard, Xbox, PlayStation, Nintendo }
-
-/// <summary>The eight facings, clockwise from east.</summary>
-public enum Direction8
-{
-    /// <summary>
-    /// Numeric value times 45° gives the clockwise angle from east.
-    /// </summary>
-    East, SouthEast, South, SouthWest, West, NorthWest, North, NorthEast
-}

@@ -65,7 +65,7 @@ public sealed class ScriptedRoute
             switch (step[0])
             {
                 case "to" when player is { } body:
-                    var target = new Vector2(Number(step, 1), Number(step, 2)) * MovementRules.TileSize
+                    var target = new Vector2(Number(step, 1), Number(step, 2)) * World.CollisionGrid.TileSize
                         + new Vector2(8f) - body;
                     var distance = target.Length();
                     // Only an improvement of more than 0.01 pixel resets the stall timer; hovering

@@ -50,15 +50,9 @@ public static class Darkness
         // lazy Select.
         var result = new List<LightSource>();
         result.AddRange(lights.Select((light, i) =>
-        {
-            // This assignment copies the light only if LightSource is a value type; the shown code
-            // does not settle which.
-            var l = light;
             // Speed 9 radians a second makes one pulse about 0.7 seconds; with a 100 pixel radius
-            // the light ranges 96 to 104.
-            l.Radius = light.Radius * (1f + 0.04f * MathF.Sin(elapsed * 9f + i * 2.3f));
-            return l;
-        }));
+            // the light ranges 96 to 104. LightSource is a record struct, so `with` builds a copy.
+            light with { Radius = light.Radius * (1f + 0.04f * MathF.Sin(elapsed * 9f + i * 2.3f)) }));
         return result;
     }
 

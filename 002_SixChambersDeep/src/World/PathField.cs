@@ -98,8 +98,8 @@ public sealed class PathField
             .Where(step => CanStep(tile, step)
                 && _steps[(tile.Y + step.Y) * _grid.Width + tile.X + step.X] == here.Value - 1)
             .Select(step => new Vector2(
-                (tile.X + step.X + .5f) * MovementRules.TileSize,
-                (tile.Y + step.Y + .5f) * MovementRules.TileSize))
+                (tile.X + step.X + .5f) * CollisionGrid.TileSize,
+                (tile.Y + step.Y + .5f) * CollisionGrid.TileSize))
             .OrderBy(center => Vector2.DistanceSquared(center, _goal))
             .Cast<Vector2?>()
             .FirstOrDefault();
@@ -127,7 +127,7 @@ public sealed class PathField
     /// stays out of bounds instead of folding onto tile 0.
     /// </summary>
     private static Point ToTile(Vector2 pixel) =>
-        new((int)MathF.Floor(pixel.X / MovementRules.TileSize), (int)MathF.Floor(pixel.Y / MovementRules.TileSize));
+        new((int)MathF.Floor(pixel.X / CollisionGrid.TileSize), (int)MathF.Floor(pixel.Y / CollisionGrid.TileSize));
 
     /// <summary>The eight ways to step: sideways and ahead first, then the diagonals.</summary>
     private static readonly Point[] Steps =
