@@ -69,7 +69,7 @@ public static class GymRenderer
         foreach (var post in room.Posts)
             Thing("post", post.Bounds, new Color(140, 100, 60));
         foreach (var sign in room.Signs)
-            Thing("sign", sign.Bounds, new Color(200, 170, 110));
+            Thing("sign", sign.Bounds, new Color(160, 168, 180));
         foreach (var sw in room.Switches)
             Thing(sw.IsActive ? "switch_on" : "switch_off", sw.Bounds, sw.IsActive ? Color.LimeGreen : Color.DarkRed);
         foreach (var brazier in room.Braziers)
@@ -273,7 +273,8 @@ public static class GymRenderer
             // Kneeling draws the body lower and shorter.
             var place = Place(player.IsKneeling ? bounds with { Y = bounds.Y + 4, Height = bounds.Height - 4 } : bounds, origin);
             DrawSprite(batch, pixel, sprite, place, new Color(210, 180, 120), flip, frame, player.IsDead ? Color.DarkRed : Color.White);
-            if (!player.IsDead && (GunPose.IsAiming(player.SinceFired) || player.IsKneeling))
+            // The gun shows which way the player faces.
+            if (!player.IsDead)
                 batch.Draw(pixel, Place(Aabb.FromCenter(GunPose.Muzzle(bounds.Center, player.Facing, StanceRules.Elevation(player.Stance)), 2, 2), origin), Color.Silver);
         }
 
