@@ -1,3 +1,4 @@
+using SixChambersDeep.Audio;
 using SixChambersDeep.Entities;
 using SixChambersDeep.Flow;
 using SixChambersDeep.Gym;
@@ -103,12 +104,15 @@ public class GymMapTests
         var exit = scene.Room.Doors.Single();
         Step(flow, Vector2.Zero);
         Assert.False(exit.IsOpen);
+        Assert.Equal(MusicTrack.Boss, MusicTracks.For(flow));
 
         for (var plate = 0; plate < Foreman.ArmorPlates; plate++)
             foreman.Body.BreakArmor();
         foreman.Body.ApplyDamage(Foreman.MaxHealth);
         Step(flow, Vector2.Zero);
         Assert.True(exit.IsOpen);
+        // Once he is dead the room falls silent.
+        Assert.Null(MusicTracks.For(flow));
 
         scene.Player.Teleport(new Vector2(exit.Bounds.Left - 16, exit.Bounds.Top + 18));
         for (var i = 0; i < 60 && !scene.IsCleared; i++)
@@ -119,6 +123,7 @@ public class GymMapTests
         Step(flow, Vector2.Zero, frames: (int)(GymScene.ClearFlashDuration / Frame) + 2);
         Assert.True(scene.IsComplete);
         Assert.Equal(FlowState.Ending, flow.State);
+        Assert.Equal(MusicTrack.Ending, MusicTracks.For(flow));
     }
 
     [Fact]
