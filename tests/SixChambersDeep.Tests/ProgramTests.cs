@@ -43,4 +43,35 @@ public class ProgramTests
             File.Delete(shot);
         }
     }
+
+    [Fact]
+    public void AMappingsFileBesideTheGameIsAddedToSdl()
+    {
+        // SDL adds only the lines marked for the platform it runs on.
+        var platform = OperatingSystem.IsWindows() ? "Windows" : OperatingSystem.IsMacOS() ? "Mac OS X" : "Linux";
+        var mappings = Path.Combine(AppContext.BaseDirectory, "gamecontrollerdb.txt");
+        var shot = Path.Combine(Path.GetTempPath(), $"sixchambers-{Guid.NewGuid():N}.png");
+        File.WriteAllLines(mappings,
+        [
+            $"03000000aaaa0000bbbb000000000000,Test Pad One,a:b0,b:b1,x:b2,y:b3,leftx:a0,lefty:a1,start:b7,platform:{platform},",
+            $"03000000cccc0000dddd000000000000,Test Pad Two,a:b1,b:b0,x:b3,y:b2,leftx:a0,lefty:a1,start:b7,platform:{platform},",
+        ]);
+        try
+        {
+            var (exitCode, output) = RunGame(new Dictionary<string, string>
+            {
+                ["SIXCHAMBERS_PAD_INFO"] = "1",
+                [SixChambersGame.ScreenshotVariable] = shot,
+            });
+
+            Assert.Equal(0, exitCode);
+            Assert.Contains("gamecontrollerdb.txt: 2 mappings added", output);
+            Assert.Contains("joysticks", output);
+        }
+        finally
+        {
+            File.Delete(mappings);
+            File.Delete(shot);
+        }
+    }
 }
