@@ -37,15 +37,13 @@ public sealed class SpriteLibrary : IDisposable
         var sprites = new Dictionary<string, Sprite>();
         foreach (var name in names.Distinct())
         {
-            var path = Path.Combine("Content", "Sprites", name + ".png");
-            // TitleContainer opens relative to the game folder; a missing file throws, so check first.
-            if (!File.Exists(Path.Combine(AppContext.BaseDirectory, path)))
+            try
             {
-                continue;
+                using var stream = TitleContainer.OpenStream(Path.Combine("Content", "Sprites", name + ".png"));
+                sprites[name] = new Sprite(Texture2D.FromStream(device, stream));
             }
-
-            using var stream = TitleContainer.OpenStream(path);
-            sprites[name] = new Sprite(Texture2D.FromStream(device, stream));
+            catch (FileNotFoundException) { }
+            catch (DirectoryNotFoundException) { }
         }
 
         return new SpriteLibrary(sprites);
