@@ -313,7 +313,7 @@ public static class GymRenderer
     }
 
     /// <summary>Draws a sprite's frame into the rectangle, or a plain block of the fallback colour without one.</summary>
-    private static void DrawSprite(SpriteBatch batch, Texture2D pixel, Sprite? sprite, Rectangle place, Color fallback,
+    internal static void DrawSprite(SpriteBatch batch, Texture2D pixel, Sprite? sprite, Rectangle place, Color fallback,
         SpriteEffects flip = SpriteEffects.None, int frame = 0, Color? tint = null)
     {
         if (sprite is null)

@@ -139,11 +139,7 @@ public static partial class ScreenRenderer
             var width = PixelFont.Measure(name) + 16;
             var left = ScreenWidth - 2 - width;
             batch.Draw(pixel, new Rectangle(left, 2, width, 14), BoxColor);
-            var icon = new Rectangle(left + 2, 3, 12, 12);
-            if (sprites.Get(ToolIcon(tool)) is { } sprite)
-                batch.Draw(sprite.Texture, icon, sprite.Frame(0), Color.White);
-            else
-                batch.Draw(pixel, icon, ToolColor(tool));
+            GymRenderer.DrawSprite(batch, pixel, sprites.Get(ToolIcon(tool)), new Rectangle(left + 2, 3, 12, 12), ToolColor(tool));
             Text(batch, pixel, name, new Vector2(left + 15, 7), Ink);
         }
 
