@@ -5,6 +5,7 @@ using SixChambersDeep.Gym;
 using SixChambersDeep.Input;
 using SixChambersDeep.Items;
 using SixChambersDeep.Levels;
+using SixChambersDeep.World;
 
 namespace SixChambersDeep.Tests;
 
@@ -19,10 +20,11 @@ public class GymMapTests
         return LdtkLoader.Load(stream);
     }
 
-    private static void Step(GameFlow flow, Vector2 move, InputButtons press = InputButtons.None, int frames = 1)
+    private static void Step(GameFlow flow, Vector2 move, InputButtons press = InputButtons.None, int frames = 1,
+        InputButtons hold = InputButtons.None)
     {
         for (var i = 0; i < frames; i++)
-            flow.Update(new InputSnapshot(move, i == 0 ? press : InputButtons.None, i == 0 ? press : InputButtons.None), Frame);
+            flow.Update(new InputSnapshot(move, hold | (i == 0 ? press : InputButtons.None), i == 0 ? press : InputButtons.None), Frame);
     }
 
     private static GymScene StartedAt(string level, out GameFlow flow)
@@ -40,14 +42,158 @@ public class GymMapTests
     }
 
     [Fact]
-    public void ARunStartsInTheFirstRoomAtTheSpawn()
+    public void TheTitlesStartBeginsARunAndItsQuitAsksToQuit()
     {
+        // Down moves the choice to QUIT.
+        var quitting = new GameFlow(LoadGym());
+        Step(quitting, Vector2.UnitY);
+        Step(quitting, Vector2.Zero, InputButtons.Confirm);
+        Assert.True(quitting.QuitRequested);
+        Assert.Equal(FlowState.Title, quitting.State);
+
         var flow = new GameFlow(LoadGym());
         Step(flow, Vector2.Zero, InputButtons.Confirm);
 
+        Assert.False(flow.QuitRequested);
         Assert.Equal(FlowState.Playing, flow.State);
         Assert.Equal("Entry", flow.Scene!.Room.Level.Identifier);
         Assert.Equal(flow.Scene.Room.PlayerSpawn, flow.Scene.Player.Position);
+    }
+
+    [Fact]
+    public void KneelingBehindLowCoverStopsTheBanditsShots()
+    {
+        var scene = StartedAt("Switch", out var flow);
+        StandFacing(flow, 13, 5, Vector2.UnitX);
+
+        // Two thirds of a second covers the kneel delay and the kneel itself; four seconds more
+        // hold a full duck, rise and shot of the bandit.
+        Step(flow, Vector2.Zero, frames: 40, hold: InputButtons.Strafe);
+        Assert.True(scene.Player.IsKneeling);
+        Step(flow, Vector2.Zero, frames: 240, hold: InputButtons.Strafe);
+        Assert.True(scene.Room.Bandits.Single().SinceFired < 4f);
+        Assert.Equal(Player.MaxHealth, scene.Player.Health);
+
+        // Standing in the same place, the bandit's next shot lands.
+        Step(flow, Vector2.Zero, frames: 240);
+        Assert.True(scene.Player.Health < Player.MaxHealth);
+    }
+
+    [Fact]
+    public void AnExplosiveBarrelKickedIntoCrackedRockBlowsItUp()
+    {
+        var scene = StartedAt("Switch", out var flow);
+        var barrel = scene.Room.Props.Where(prop => prop.Type == PropType.ExplosiveBarrel).MaxBy(prop => prop.Bounds.Top)!;
+        Assert.Equal(TileType.Cracked, scene.Room.Grid[12, 9]);
+        StandFacing(flow, 10, 9, Vector2.UnitX);
+
+        Step(flow, Vector2.Zero, InputButtons.Kick, frames: 30);
+
+        Assert.True(barrel.IsDestroyed);
+        Assert.Equal(TileType.Empty, scene.Room.Grid[12, 9]);
+    }
+
+    [Fact]
+    public void TheLassoSwingsAcrossThePitAndThePickBreaksCrackedRock()
+    {
+        var scene = StartedAt("Lasso", out var flow);
+        scene.Player.Teleport(scene.Room.Pickups.Single().Bounds.Position);
+        Step(flow, Vector2.Zero);
+        Assert.Equal(ToolType.Lasso, scene.Tools.Equipped);
+        StandFacing(flow, 8, 5, Vector2.UnitX);
+
+        Step(flow, Vector2.Zero, InputButtons.SubWeapon, frames: 60);
+
+        Assert.True(scene.Player.Bounds.Left >= 11 * 16);
+        Assert.Equal(Player.MaxHealth, scene.Player.Health);
+
+        var mine = StartedAt("Mine", out flow);
+        mine.Player.Teleport(mine.Room.Pickups.Single().Bounds.Position);
+        Step(flow, Vector2.Zero);
+        Assert.Equal(ToolType.Pick, mine.Tools.Equipped);
+        StandFacing(flow, 17, 5, Vector2.UnitX);
+
+        Step(flow, Vector2.Zero, InputButtons.SubWeapon, frames: 40);
+
+        Assert.Equal(TileType.Empty, mine.Room.Grid[18, 5]);
+    }
+
+    [Fact]
+    public void AGhoulThatSeesThePlayerChasesAndStrikesAndShotsKillIt()
+    {
+        var scene = StartedAt("Entry", out var flow);
+        var ghoul = scene.Room.Ghouls.MinBy(ghoul => ghoul.Bounds.Top)!;
+        StandFacing(flow, 10, 2, Vector2.UnitX);
+        var seen = new HashSet<GhoulState>();
+
+        for (var i = 0; i < 180 && scene.Player.Health == Player.MaxHealth; i++)
+        {
+            Step(flow, Vector2.Zero);
+            seen.Add(ghoul.State);
+        }
+
+        Assert.Equal(Player.MaxHealth - Ghoul.StrikeDamage, scene.Player.Health);
+        Assert.Superset(new HashSet<GhoulState> { GhoulState.Chase, GhoulState.Windup, GhoulState.Strike }, seen);
+
+        Step(flow, Vector2.Zero, InputButtons.Fire, frames: 60, hold: InputButtons.Fire);
+
+        Assert.True(ghoul.IsDead);
+        Assert.DoesNotContain(ghoul, scene.Room.Ghouls);
+    }
+
+    [Fact]
+    public void ADeathRespawnsAtTheEntryInTheResetRoomAndIsCounted()
+    {
+        var scene = StartedAt("Entry", out var flow);
+        var entry = scene.Player.Position;
+        var home = scene.Room.Props.Single(prop => prop.Type == PropType.Barrel).Bounds.Position;
+        StandFacing(flow, 7, 4, Vector2.UnitX);
+        Step(flow, Vector2.Zero, InputButtons.Kick, frames: 30);
+        Assert.NotEqual(home, scene.Room.Props.Single(prop => prop.Type == PropType.Barrel).Bounds.Position);
+
+        scene.Player.TakeDamage(Player.MaxHealth);
+        Step(flow, Vector2.Zero);
+        Assert.True(scene.Player.IsDead);
+        Step(flow, Vector2.Zero, frames: (int)(GymScene.RespawnDelay / Frame) + 1);
+
+        Assert.Equal(1, scene.Deaths);
+        Assert.False(scene.Player.IsDead);
+        Assert.Equal(entry, scene.Player.Position);
+        Assert.Equal(home, scene.Room.Props.Single(prop => prop.Type == PropType.Barrel).Bounds.Position);
+    }
+
+    [Fact]
+    public void ThePauseMenuResumesRestartsTheRoomAndQuitsToTheTitle()
+    {
+        var scene = StartedAt("Entry", out var flow);
+        var entry = scene.Player.Position;
+        Step(flow, Vector2.UnitX, frames: 20);
+        var walked = scene.Player.Position;
+
+        Step(flow, Vector2.Zero, InputButtons.Pause);
+        Assert.Equal(FlowState.Paused, flow.State);
+        Step(flow, Vector2.Zero, InputButtons.Confirm);
+        Assert.Equal(FlowState.Playing, flow.State);
+        Assert.Equal(walked, scene.Player.Position);
+
+        Step(flow, Vector2.Zero, InputButtons.Pause);
+        Step(flow, Vector2.UnitY);
+        Step(flow, Vector2.Zero, InputButtons.Confirm);
+        Assert.Equal(FlowState.Playing, flow.State);
+        Assert.Equal(entry, scene.Player.Position);
+        Assert.Equal(0, scene.Deaths);
+
+        Step(flow, Vector2.Zero, InputButtons.Pause);
+        Step(flow, Vector2.Zero, InputButtons.Pause);
+        Assert.Equal(FlowState.Playing, flow.State);
+
+        Step(flow, Vector2.Zero, InputButtons.Pause);
+        Step(flow, Vector2.UnitY);
+        Step(flow, Vector2.Zero);
+        Step(flow, Vector2.UnitY);
+        Step(flow, Vector2.Zero, InputButtons.Confirm);
+        Assert.Equal(FlowState.Title, flow.State);
+        Assert.Null(flow.Scene);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using SixChambersDeep.Audio;
+using SixChambersDeep.Combat;
 using SixChambersDeep.Entities;
 using SixChambersDeep.Gym;
 using SixChambersDeep.Input;
@@ -67,6 +68,37 @@ public class RoomRuleTests
 
         Assert.Equal(1, heard.Count(cue => cue == SoundCue.ReloadStart));
         Assert.Equal(1, heard.Count(cue => cue == SoundCue.ReloadDone));
+    }
+
+    [Fact]
+    public void SixShotsSpendTheCylinderInSlotOrderAndAnEmptyTriggerReloadsRoundByRound()
+    {
+        var room = RoomOf(new CollisionGrid(10, 10));
+        var player = new Player(new Vector2(64, 64));
+        var fire = new InputSnapshot(Vector2.Zero, InputButtons.Fire, InputButtons.Fire);
+        var fired = new List<ChamberType>();
+
+        for (var shot = 0; shot < Cylinder.ChamberCount; shot++)
+        {
+            room.Update(player, fire, Frame);
+            fired.Add(room.PlayerBullets[^1].Chamber);
+            for (var i = 0; i < 15; i++)
+                room.Update(player, Still, Frame);
+        }
+
+        Assert.Equal([.. Enumerable.Repeat(ChamberType.Standard, 5), ChamberType.Brimstone], fired);
+        Assert.True(player.Revolver.Cylinder.IsEmpty);
+
+        room.Update(player, fire, Frame);
+        Assert.True(player.Revolver.IsReloading);
+        // One round seats per RoundLoadTime: one after a little more than that time, two after twice it.
+        var roundFrames = (int)MathF.Ceiling(Revolver.RoundLoadTime / Frame) + 1;
+        for (var rounds = 1; rounds <= 2; rounds++)
+        {
+            for (var i = 0; i < roundFrames; i++)
+                room.Update(player, Still, Frame);
+            Assert.Equal(rounds, player.Revolver.Cylinder.RoundsLoaded);
+        }
     }
 
     [Fact]
