@@ -53,6 +53,10 @@ public static class GymRenderer
         DrawRoom(batch, pixel, room, player, world - camera, sprites);
     }
 
+    /// <summary>
+    /// Draws a room as its last update left it: collected pickups, the dead and spent shots and
+    /// effects are already gone from its lists, while a destroyed prop can stay for its blast.
+    /// </summary>
     private static void DrawRoom(SpriteBatch batch, Texture2D pixel, Room room, Player? player, Vector2 origin, SpriteLibrary sprites)
     {
         void Box(Aabb box, Color color) => batch.Draw(pixel, Place(box, origin), color);
@@ -64,7 +68,7 @@ public static class GymRenderer
         foreach (var door in room.Doors.Where(door => !door.IsOpen))
             Thing("door", door.Bounds, new Color(120, 70, 30));
 
-        foreach (var pickup in room.Pickups.Where(pickup => !pickup.IsCollected))
+        foreach (var pickup in room.Pickups)
             Thing(ScreenRenderer.ToolIcon(pickup.Tool), pickup.Bounds, ScreenRenderer.ToolColor(pickup.Tool));
         foreach (var post in room.Posts)
             Thing("post", post.Bounds, new Color(140, 100, 60));
@@ -94,7 +98,7 @@ public static class GymRenderer
                 Box(new Aabb(prop.Bounds.Center.X - 1, prop.Bounds.Top - 3, 3, 3), Color.Yellow);
         }
 
-        foreach (var ghoul in room.Ghouls.Where(ghoul => !ghoul.IsDead))
+        foreach (var ghoul in room.Ghouls)
         {
             // The wind-up is shown by a red tint, the strike by a lunge flash.
             var tint = ghoul.State switch
@@ -106,7 +110,7 @@ public static class GymRenderer
             DrawEnemy(batch, pixel, sprites.Get("ghoul"), ghoul.Body, origin, new Color(90, 140, 90), tint);
         }
 
-        foreach (var bandit in room.Bandits.Where(bandit => !bandit.IsDead))
+        foreach (var bandit in room.Bandits)
         {
             // Only the share of the man clear of his cover shows, rising from its bottom edge.
             var reveal = CoverPose.Reveal(bandit);
@@ -130,30 +134,30 @@ public static class GymRenderer
             };
             DrawEnemy(batch, pixel, sprites.Get("foreman"), foreman.Body, origin, new Color(110, 60, 40), tint);
             if (foreman.State == ForemanState.Asleep)
-                ScreenRenderer.Text(batch, pixel, "Z", foreman.Bounds.Position + origin + new Vector2(foreman.Bounds.Width, -6 - Flicker(room.Elapsed, 2)), Color.White);
+                PixelFont.Draw(batch, pixel, "Z", foreman.Bounds.Position + origin + new Vector2(foreman.Bounds.Width, -6 - Flicker(room.Elapsed, 2)), Color.White);
         }
 
         if (player is not null)
             DrawPlayer(batch, pixel, player, origin, sprites);
 
-        foreach (var bullet in room.PlayerBullets.Concat(room.EnemyBullets).Where(bullet => bullet.IsAlive && GunPose.HasClearedBarrel(bullet)))
+        foreach (var bullet in room.PlayerBullets.Concat(room.EnemyBullets).Where(GunPose.HasClearedBarrel))
         {
             var color = bullet.Owner == BulletOwner.Enemy ? Color.OrangeRed
                 : bullet.Chamber == ChamberType.Brimstone ? BrimstoneColor : Color.LightYellow;
             Box(Aabb.FromCenter(GunPose.Lifted(bullet.Position, bullet.Elevation), 2, 2), color);
         }
 
-        foreach (var impact in room.Impacts.Where(impact => !impact.IsFinished))
+        foreach (var impact in room.Impacts)
         {
             var size = 2 + 4 * impact.Progress;
             Box(Aabb.FromCenter(GunPose.Lifted(impact.Position, impact.Elevation), size, size),
                 (impact.Kind == ImpactKind.Spark ? Color.Yellow : Color.Tan) * (1 - impact.Progress));
         }
 
-        foreach (var explosion in room.Explosions.Where(explosion => !explosion.IsFinished))
+        foreach (var explosion in room.Explosions)
             Disc(batch, pixel, explosion.Center + origin, Explosion.Radius * (0.4f + 0.6f * explosion.Progress), Color.Orange * (1 - explosion.Progress));
 
-        foreach (var wave in room.Shockwaves.Where(wave => !wave.IsFinished))
+        foreach (var wave in room.Shockwaves)
             Ring(batch, pixel, wave.Center + origin, wave.Radius, Color.SandyBrown * (1 - wave.Progress));
 
         if (room.IsDark)

@@ -16,8 +16,8 @@ namespace SixChambersDeep.Rendering;
 /// </summary>
 public static partial class ScreenRenderer
 {
-    public const int ScreenWidth = 320;
-    public const int ScreenHeight = 180;
+    private const int ScreenWidth = ViewportScaler.VirtualWidth;
+    private const int ScreenHeight = ViewportScaler.VirtualHeight;
 
     /// <summary>The tool icons, drawn on the HUD and as the pickups in the rooms.</summary>
     public static readonly string[] SpriteNames = [.. ToolKit.Implemented.Select(ToolIcon)];
@@ -47,10 +47,6 @@ public static partial class ScreenRenderer
     /// </summary>
     public static string WithLabels(string text, ButtonStyle style) =>
         TokenPattern().Replace(text, match => ButtonPrompts.LabelFor(match.Groups[1].Value, style) ?? match.Value);
-
-    /// <summary>Draws a line in the pixel font.</summary>
-    public static void Text(SpriteBatch batch, Texture2D pixel, string text, Vector2 position, Color color, int scale = 1) =>
-        PixelFont.Draw(batch, pixel, text, position, color, scale);
 
     public static void Draw(SpriteBatch batch, Texture2D pixel, GameFlow flow, SpriteLibrary sprites)
     {
@@ -93,7 +89,7 @@ public static partial class ScreenRenderer
         DrawMenu(batch, pixel, flow.TitleMenu.Items.Select(item => item.Label).ToList(), flow.TitleMenu.Selected, 96);
         Centered(batch, pixel, WithLabels("[MENUMOVE] CHOOSE   [CONFIRM] SELECT", flow.Prompts), 160, Faded);
         var version = "V" + GameVersion.Current;
-        Text(batch, pixel, version, new Vector2(ScreenWidth - 2 - PixelFont.Measure(version), ScreenHeight - 7), Faded);
+        PixelFont.Draw(batch, pixel, version, new Vector2(ScreenWidth - 2 - PixelFont.Measure(version), ScreenHeight - 7), Faded);
     }
 
     private static void DrawMenu(SpriteBatch batch, Texture2D pixel, IReadOnlyList<string> items, int selected, int top)
@@ -130,7 +126,7 @@ public static partial class ScreenRenderer
         }
 
         if (gun.IsReloading)
-            Text(batch, pixel, "RELOADING", new Vector2(4 + Cylinder.ChamberCount * 6, 14), (int)(scene.Elapsed * 4) % 2 == 0 ? Ink : Faded);
+            PixelFont.Draw(batch, pixel, "RELOADING", new Vector2(4 + Cylinder.ChamberCount * 6, 14), (int)(scene.Elapsed * 4) % 2 == 0 ? Ink : Faded);
 
         // The equipped tool, top right.
         if (player.Tools.Equipped is { } tool)
@@ -140,7 +136,7 @@ public static partial class ScreenRenderer
             var left = ScreenWidth - 2 - width;
             batch.Draw(pixel, new Rectangle(left, 2, width, 14), BoxColor);
             GymRenderer.DrawSprite(batch, pixel, sprites.Get(ToolIcon(tool)), new Rectangle(left + 2, 3, 12, 12), ToolColor(tool));
-            Text(batch, pixel, name, new Vector2(left + 15, 7), Ink);
+            PixelFont.Draw(batch, pixel, name, new Vector2(left + 15, 7), Ink);
         }
 
         if (scene.Message is { } message)
@@ -150,7 +146,7 @@ public static partial class ScreenRenderer
             var height = lines * PixelFont.LineHeight + 6;
             var top = Camera.ViewHeight - 4 - height;
             batch.Draw(pixel, new Rectangle(8, top, ScreenWidth - 16, height), BoxColor);
-            Text(batch, pixel, text, new Vector2(12, top + 4), Ink);
+            PixelFont.Draw(batch, pixel, text, new Vector2(12, top + 4), Ink);
         }
 
         if (scene.IsCleared)
@@ -161,5 +157,5 @@ public static partial class ScreenRenderer
         batch.Draw(pixel, new Rectangle(0, 0, ScreenWidth, ScreenHeight), Color.Black * 0.6f);
 
     private static void Centered(SpriteBatch batch, Texture2D pixel, string text, int top, Color color, int scale = 1) =>
-        Text(batch, pixel, text, new Vector2((ScreenWidth - PixelFont.Measure(text, scale)) / 2, top), color, scale);
+        PixelFont.Draw(batch, pixel, text, new Vector2((ScreenWidth - PixelFont.Measure(text, scale)) / 2, top), color, scale);
 }
