@@ -41,6 +41,13 @@ public class GymMapTests
         Step(flow, Vector2.Zero);
     }
 
+    /// <summary>Walks the player onto the room's one tool pickup, where it lies.</summary>
+    private static void PickUpTheRoomsTool(GameFlow flow)
+    {
+        flow.Scene!.Player.Teleport(flow.Scene.Room.Pickups.Single().Bounds.Position);
+        Step(flow, Vector2.Zero);
+    }
+
     [Fact]
     public void TheTitlesStartBeginsARunAndItsQuitAsksToQuit()
     {
@@ -97,8 +104,7 @@ public class GymMapTests
     public void TheLassoSwingsAcrossThePitAndThePickBreaksCrackedRock()
     {
         var scene = StartedAt("Lasso", out var flow);
-        scene.Player.Teleport(scene.Room.Pickups.Single().Bounds.Position);
-        Step(flow, Vector2.Zero);
+        PickUpTheRoomsTool(flow);
         Assert.Equal(ToolType.Lasso, scene.Tools.Equipped);
         StandFacing(flow, 8, 5, Vector2.UnitX);
 
@@ -108,8 +114,7 @@ public class GymMapTests
         Assert.Equal(Player.MaxHealth, scene.Player.Health);
 
         var mine = StartedAt("Mine", out flow);
-        mine.Player.Teleport(mine.Room.Pickups.Single().Bounds.Position);
-        Step(flow, Vector2.Zero);
+        PickUpTheRoomsTool(flow);
         Assert.Equal(ToolType.Pick, mine.Tools.Equipped);
         StandFacing(flow, 17, 5, Vector2.UnitX);
 
@@ -146,10 +151,12 @@ public class GymMapTests
     {
         var scene = StartedAt("Entry", out var flow);
         var entry = scene.Player.Position;
-        var home = scene.Room.Props.Single(prop => prop.Type == PropType.Barrel).Bounds.Position;
+        // Read afresh each time: a respawn builds the room anew.
+        Vector2 Barrel() => scene.Room.Props.Single(prop => prop.Type == PropType.Barrel).Bounds.Position;
+        var home = Barrel();
         StandFacing(flow, 7, 4, Vector2.UnitX);
         Step(flow, Vector2.Zero, InputButtons.Kick, frames: 30);
-        Assert.NotEqual(home, scene.Room.Props.Single(prop => prop.Type == PropType.Barrel).Bounds.Position);
+        Assert.NotEqual(home, Barrel());
 
         scene.Player.TakeDamage(Player.MaxHealth);
         Step(flow, Vector2.Zero);
@@ -159,7 +166,7 @@ public class GymMapTests
         Assert.Equal(1, scene.Deaths);
         Assert.False(scene.Player.IsDead);
         Assert.Equal(entry, scene.Player.Position);
-        Assert.Equal(home, scene.Room.Props.Single(prop => prop.Type == PropType.Barrel).Bounds.Position);
+        Assert.Equal(home, Barrel());
     }
 
     [Fact]
@@ -229,10 +236,7 @@ public class GymMapTests
         var scene = StartedAt("Dark", out var flow);
         Assert.True(scene.Room.IsDark);
         Assert.Equal([ToolType.Lasso], scene.Tools.Owned);
-        // The lantern is picked up where it lies.
-        var lantern = scene.Room.Pickups.Single();
-        scene.Player.Teleport(lantern.Bounds.Position);
-        Step(flow, Vector2.Zero);
+        PickUpTheRoomsTool(flow);
         Assert.Equal(ToolType.Lantern, scene.Tools.Equipped);
 
         StandFacing(flow, 16, 3, -Vector2.UnitY);
