@@ -76,17 +76,21 @@ public class RoomRuleTests
         var room = RoomOf(new CollisionGrid(10, 10));
         var player = new Player(new Vector2(64, 64));
         var fire = new InputSnapshot(Vector2.Zero, InputButtons.Fire, InputButtons.Fire);
-        var fired = new List<ChamberType>();
 
-        for (var shot = 0; shot < Cylinder.ChamberCount; shot++)
+        List<ChamberType> Shoot(int shots)
         {
-            room.Update(player, fire, Frame);
-            fired.Add(room.PlayerBullets[^1].Chamber);
-            for (var i = 0; i < 15; i++)
-                room.Update(player, Still, Frame);
+            var fired = new List<ChamberType>();
+            for (var shot = 0; shot < shots; shot++)
+            {
+                room.Update(player, fire, Frame);
+                fired.Add(room.PlayerBullets[^1].Chamber);
+                for (var i = 0; i < 15; i++)
+                    room.Update(player, Still, Frame);
+            }
+            return fired;
         }
 
-        Assert.Equal([.. Enumerable.Repeat(ChamberType.Standard, 5), ChamberType.Brimstone], fired);
+        Assert.Equal([.. Enumerable.Repeat(ChamberType.Standard, 5), ChamberType.Brimstone], Shoot(Cylinder.ChamberCount));
         Assert.True(player.Revolver.Cylinder.IsEmpty);
 
         room.Update(player, fire, Frame);
@@ -99,6 +103,9 @@ public class RoomRuleTests
                 room.Update(player, Still, Frame);
             Assert.Equal(rounds, player.Revolver.Cylinder.RoundsLoaded);
         }
+
+        // Firing now cancels the reload; the two seated rounds sit in the last two slots and fire as etched.
+        Assert.Equal([ChamberType.Standard, ChamberType.Brimstone], Shoot(2));
     }
 
     [Fact]

@@ -64,21 +64,23 @@ public sealed class Cylinder
     }
 
     /// <summary>
-    /// Opens the cylinder so the reload begins at slot 0.
+    /// Opens the cylinder; the rounds still in it stay in their slots, so a cancelled reload fires
+    /// them as etched.
     /// </summary>
-    public void BeginReload() => Index = 0;
+    public void BeginReload() { }
 
     /// <summary>
     /// Seats one more round, or returns false when the cylinder has no room.
     /// </summary>
     public bool LoadRound()
     {
-        // Rounds fill from Index upward; once they reach slot 5 there is no room left.
-        if (Index + RoundsLoaded >= ChamberCount)
+        // Rounds fill the fired slots from Index downward; once slot 0 is seated there is no room left.
+        if (Index == 0)
         {
             return false;
         }
 
+        Index--;
         RoundsLoaded++;
         return true;
     }

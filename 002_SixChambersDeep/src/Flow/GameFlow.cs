@@ -161,14 +161,14 @@ public sealed class GameFlow
     /// <summary>Starts a run when there is none, then walks forward by <paramref name="offset"/> rooms.</summary>
     public void SkipRooms(int offset)
     {
-        if (State != FlowState.Playing) StartRun();
+        if (Scene is null) StartRun();
         Scene!.SkipRooms(offset);
     }
 
     /// <summary>Starts a run when there is none, then grants every tool.</summary>
     public void GrantAllTools()
     {
-        if (State != FlowState.Playing) StartRun();
+        if (Scene is null) StartRun();
         Scene!.GrantAllTools();
     }
 
