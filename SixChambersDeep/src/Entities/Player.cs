@@ -51,7 +51,7 @@ public sealed class Player : IShootable
 
     public ShotStance Stance => State switch
     {
-        PlayerState.Idle or PlayerState.Walk => StillTime >= KickDuration ? ShotStance.Steady : ShotStance.Moving,
+        PlayerState.Idle or PlayerState.Walk => StillTime >= StanceRules.SteadyDelay ? ShotStance.Steady : ShotStance.Moving,
         PlayerState.Kneel => IsKneeling ? ShotStance.Kneeling : ShotStance.Steady,
         _ => ShotStance.Moving,
     };
@@ -82,11 +82,10 @@ public sealed class Player : IShootable
     public Aabb KickHitbox => BootKick.ComputeHitbox(Bounds, Facing);
 
     /// <summary>
-    /// The flame is live from 0.06 s to 0.2 s of the 0.3 s lantern swing, reusing the kick and
-    /// stand-up timings.
+    /// The flame is live from 0.06 s to 0.2 s of the 0.3 s lantern swing.
     /// </summary>
     public bool IsFlameActive =>
-        State == PlayerState.LanternSwing && StateTime >= KickActiveStart && StateTime < StandUpTime;
+        State == PlayerState.LanternSwing && StateTime >= Lantern.FlameActiveStart && StateTime < Lantern.FlameActiveEnd;
 
     public Aabb FlameHitbox => Lantern.FlameHitbox(Bounds, Facing);
 
@@ -94,7 +93,7 @@ public sealed class Player : IShootable
     /// The pick is live from 0.22 s to 0.3 s of its 0.5 s swing.
     /// </summary>
     public bool IsPickActive =>
-        State == PlayerState.PickSwing && StateTime >= 0.22f && StateTime < 0.3f;
+        State == PlayerState.PickSwing && StateTime >= Pick.ActiveStart && StateTime < Pick.ActiveEnd;
 
     public Aabb PickHitbox => Pick.Hitbox(Bounds, Facing);
 
@@ -171,13 +170,13 @@ public sealed class Player : IShootable
 
             case PlayerState.LanternSwing:
                 Revolver.Update(false, false, false, dt);
-                if (StateTime >= KickDuration)
+                if (StateTime >= Lantern.SwingDuration)
                     ChangeState(PlayerState.Idle);
                 break;
 
             case PlayerState.PickSwing:
                 Revolver.Update(false, false, false, dt);
-                if (StateTime >= 0.5f)
+                if (StateTime >= Pick.SwingDuration)
                     ChangeState(PlayerState.Idle);
                 break;
 
