@@ -89,7 +89,7 @@ public class SixChambersGame : Game
     protected override void LoadContent()
     {
         _spriteBatch = new SpriteBatch(GraphicsDevice);
-        _virtualScreen = new RenderTarget2D(GraphicsDevice, 320, 180);
+        _virtualScreen = new RenderTarget2D(GraphicsDevice, ViewportScaler.VirtualWidth, ViewportScaler.VirtualHeight);
         _pixel = new Texture2D(GraphicsDevice, 1, 1);
         _pixel.SetData([Color.White]);
         _sprites = SpriteLibrary.Load(GraphicsDevice, [.. GymRenderer.SpriteNames, .. ScreenRenderer.SpriteNames]);
@@ -149,7 +149,7 @@ public class SixChambersGame : Game
         _music.Update(MusicTracks.For(_flow), MusicTracks.VolumeFor(_flow), dt);
         // The room width in pixels is passed for sound placement; with no scene the 320-pixel
         // virtual width stands in.
-        _sounds.Play(_flow.Sounds, _flow.Scene?.Room.Level.PixelWidth ?? 320);
+        _sounds.Play(_flow.Sounds, _flow.Scene?.Room.Level.PixelWidth ?? ViewportScaler.VirtualWidth);
 
         if (_flow.QuitRequested)
         {

@@ -11,7 +11,7 @@ public sealed class Loadout
     /// a chamber.</param>
     public Loadout(bool brimstone = true)
     {
-        _slots = new ChamberType[6];
+        _slots = new ChamberType[Cylinder.ChamberCount];
         // Standard is placed first and never removed, so it always stays at index 0.
         _owned = [ChamberType.Standard];
 
@@ -50,7 +50,7 @@ public sealed class Loadout
     {
         // Slot must be 0 to 5.
         ArgumentOutOfRangeException.ThrowIfNegative(slot);
-        ArgumentOutOfRangeException.ThrowIfGreaterThanOrEqual(slot, 6);
+        ArgumentOutOfRangeException.ThrowIfGreaterThanOrEqual(slot, Cylinder.ChamberCount);
 
         var count = _owned.Count;
         // The double modulo wraps negative steps: with three owned and index 0, a step of -1 gives

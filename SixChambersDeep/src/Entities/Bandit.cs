@@ -74,7 +74,7 @@ public sealed class Bandit : IEnemy
         Body.Update(dt, grid, obstacles);
         // Cover is rechecked every frame against a box grown by 4 pixels, so being knocked away
         // from a low cover tile strips the duck protection.
-        HasCover = grid.Overlaps(Bounds.Inflate(4),
+        HasCover = grid.Overlaps(Bounds.Inflate(CoverReach),
             tile => tile == TileType.LowCover);
         if (!Body.CanAct)
             return;

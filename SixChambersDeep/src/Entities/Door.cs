@@ -19,8 +19,8 @@ public sealed class Door
     /// Tile coordinates are converted to pixels at 16 pixels per tile, so a 2x3 tile area spans
     /// 32x48 pixels.
     /// </summary>
-    public Aabb Bounds => new(TileArea.X * 16, TileArea.Y * 16,
-        TileArea.Width * 16, TileArea.Height * 16);
+    public Aabb Bounds => new(TileArea.X * CollisionGrid.TileSize, TileArea.Y * CollisionGrid.TileSize,
+        TileArea.Width * CollisionGrid.TileSize, TileArea.Height * CollisionGrid.TileSize);
 
     public void Close(CollisionGrid grid)
     {

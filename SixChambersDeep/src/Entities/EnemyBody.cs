@@ -1,5 +1,6 @@
 using Microsoft.Xna.Framework;
 using SixChambersDeep.Combat;
+using SixChambersDeep.Items;
 using SixChambersDeep.Physics;
 using SixChambersDeep.World;
 
@@ -66,7 +67,7 @@ public sealed class EnemyBody
         if (!IsTargetable)
             return;
         _body.Velocity = velocity;
-        StunRemaining = MathF.Max(StunRemaining, 0.6f);
+        StunRemaining = MathF.Max(StunRemaining, Lasso.PullStun);
         _pulled = true;
     }
 

@@ -63,7 +63,7 @@ public sealed class Ghoul : IEnemy, IKickable, IShootable, IPullable, ILassoTarg
 
     public bool IsBeingPulled => Body.IsBeingPulled;
 
-    public float PullDeceleration => 500f;
+    public float PullDeceleration => EnemyBody.KnockbackDeceleration;
 
     /// <summary>The hunt begins: a hooked ghoul is as good as found.</summary>
     public void ReceivePull(Vector2 velocity)

@@ -18,8 +18,8 @@ public interface IEnemy : IKickable, IShootable, IPullable, ILassoTarget, IFlamm
         // A pick strips one armor plate before the damage lands, so a single pick on the last
         // plate lets its 2 damage reach health.
         Body.BreakArmor();
-        TakeImpact(2, Pick.Impact(facing));
+        TakeImpact(Pick.Damage, Pick.Impact(facing));
     }
     void IFlammable.ReceiveFlame(Vector2 direction)
-        => TakeImpact(1, new KickImpact(direction * 120f, 0.3f));
+        => TakeImpact(Lantern.FlameDamage, new KickImpact(direction * Lantern.FlameKnockback, Lantern.FlameStun));
 }

@@ -47,7 +47,7 @@ public sealed class KickableProp : IKickable, IShootable, IPullable, ILassoTarge
     /// The threshold equals ProjectileSpeed, 60 px/s, compared squared to avoid a square root. A
     /// pulled prop is never a projectile, so reeling it into a wall does not break it.
     /// </summary>
-    public bool IsProjectile => !IsDestroyed && !_pulled && _body.Velocity.LengthSquared() >= 60f * 60f;
+    public bool IsProjectile => !IsDestroyed && !_pulled && _body.Velocity.LengthSquared() >= ProjectileSpeed * ProjectileSpeed;
 
     public bool CanBePulled => !IsDestroyed;
 

@@ -37,7 +37,7 @@ public sealed class LoadoutEditor
         // counts as a new push.
         if (y != 0 && y != _heldY)
         {
-            Selected = (Selected + y + 6) % 6;
+            Selected = (Selected + y + Cylinder.ChamberCount) % Cylinder.ChamberCount;
             Moved = true;
         }
         else if (x != 0 && x != _heldX)

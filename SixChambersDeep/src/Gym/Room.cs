@@ -70,25 +70,25 @@ public sealed class Room
             switch (entity.Identifier)
             {
                 case PlayerSpawnEntity:
-                    PlayerSpawn = CenteredOrigin(entity.Bounds, 12);
+                    PlayerSpawn = CenteredOrigin(entity.Bounds, Player.HitboxSize);
                     break;
 
                 case KickablePropEntity:
                     // A missing or unrecognised prop type falls back to a barrel.
                     var kind = Enum.TryParse<PropType>(entity.GetString(PropTypeField), out var parsed) ? parsed : PropType.Barrel;
-                    Props.Add(new KickableProp(kind, CenteredOrigin(entity.Bounds, 12)));
+                    Props.Add(new KickableProp(kind, CenteredOrigin(entity.Bounds, KickableProp.Size)));
                     break;
 
                 case GhoulEntity:
-                    Ghouls.Add(new Ghoul(CenteredOrigin(entity.Bounds, 12), entity.GetBool(ArmoredField)));
+                    Ghouls.Add(new Ghoul(CenteredOrigin(entity.Bounds, Ghoul.Size), entity.GetBool(ArmoredField)));
                     break;
 
                 case BanditEntity:
-                    Bandits.Add(new Bandit(CenteredOrigin(entity.Bounds, 12)));
+                    Bandits.Add(new Bandit(CenteredOrigin(entity.Bounds, Bandit.Size)));
                     break;
 
                 case SwitchEntity:
-                    Switches.Add(new ShootSwitch(entity.Iid, CenteredOrigin(entity.Bounds, 12), entity.GetEntityRef(SwitchDoorField)?.EntityIid));
+                    Switches.Add(new ShootSwitch(entity.Iid, CenteredOrigin(entity.Bounds, ShootSwitch.Size), entity.GetEntityRef(SwitchDoorField)?.EntityIid));
                     break;
 
                 case DoorEntity:
@@ -100,24 +100,24 @@ public sealed class Room
                     // keeps the pickup when no tool kit is passed.
                     if (ParseTool(entity) is { } tool && owned?.Has(tool) != true)
                     {
-                        Pickups.Add(new ToolPickup(tool, CenteredOrigin(entity.Bounds, 12)));
+                        Pickups.Add(new ToolPickup(tool, CenteredOrigin(entity.Bounds, ToolPickup.Size)));
                     }
                     break;
 
                 case LassoPostEntity:
-                    Posts.Add(new LassoPost(CenteredOrigin(entity.Bounds, 10)));
+                    Posts.Add(new LassoPost(CenteredOrigin(entity.Bounds, LassoPost.Size)));
                     break;
 
                 case BrazierEntity:
-                    Braziers.Add(new Brazier(entity.Iid, CenteredOrigin(entity.Bounds, 12), entity.GetEntityRef(BrazierDoorField)?.EntityIid, entity.GetBool(BrazierLitField)));
+                    Braziers.Add(new Brazier(entity.Iid, CenteredOrigin(entity.Bounds, Brazier.Size), entity.GetEntityRef(BrazierDoorField)?.EntityIid, entity.GetBool(BrazierLitField)));
                     break;
 
                 case SignEntity:
-                    Signs.Add(new Sign(CenteredOrigin(entity.Bounds, 10), entity.GetString(SignTextField) ?? ""));
+                    Signs.Add(new Sign(CenteredOrigin(entity.Bounds, Sign.Size), entity.GetString(SignTextField) ?? ""));
                     break;
 
                 case ForemanEntity:
-                    Foreman = new Foreman(entity.Iid, CenteredOrigin(entity.Bounds, 24), entity.GetEntityRef(ForemanDoorField)?.EntityIid);
+                    Foreman = new Foreman(entity.Iid, CenteredOrigin(entity.Bounds, Foreman.Size), entity.GetEntityRef(ForemanDoorField)?.EntityIid);
                     break;
 
                 case OilEntity:
@@ -205,11 +205,11 @@ public sealed class Room
         if (!player.IsDead)
         {
             // Owning the lantern widens the player's light from 18 to 64.
-            yield return new LightSource(player.Bounds.Center, player.Tools.Has(ToolType.Lantern) ? 64 : 18);
+            yield return new LightSource(player.Bounds.Center, player.Tools.Has(ToolType.Lantern) ? Lantern.LightRadius : Lantern.BareLightRadius);
 
             if (player.IsFlameActive)
             {
-                yield return new LightSource(player.FlameHitbox.Center, 44);
+                yield return new LightSource(player.FlameHitbox.Center, Lantern.FlameLightRadius);
             }
 
             if (player.SinceFired < MuzzleLightSeconds)
@@ -229,7 +229,7 @@ public sealed class Room
     {
         foreach (var brazier in Braziers.Where(brazier => brazier.IsLit))
         {
-            yield return new LightSource(brazier.Bounds.Center, 56);
+            yield return new LightSource(brazier.Bounds.Center, Brazier.LightRadius);
         }
 
         foreach (var tile in Fire.BurningTiles)
@@ -440,7 +440,7 @@ public sealed class Room
             // after the damage.
             if (!player.IsDead && player.State != PlayerState.Swing && wave.Catches(player.Bounds, Grid))
             {
-                player.TakeDamage(1);
+                player.TakeDamage(Shockwave.Damage);
                 wave.MarkHit();
             }
         }
@@ -494,7 +494,7 @@ public sealed class Room
                     if (enemy.Body.IsTargetable && prop.Bounds.Intersects(enemy.Bounds))
                     {
                         var direction = Vector2.Normalize(prop.Velocity);
-                        enemy.TakeImpact(2, new KickImpact(direction * PropImpactKnockback, PropImpactStun));
+                        enemy.TakeImpact(KickableProp.ImpactDamage, new KickImpact(direction * PropImpactKnockback, PropImpactStun));
                         prop.Impact();
                         break;
                     }
@@ -691,8 +691,8 @@ public sealed class Room
     {
         Explosions.Add(new Explosion(center));
         Hear(SoundCue.Explosion, center);
-        Fire.Ignite(center, 40f);
-        AddRubble(Grid.BreakCracked(center, 40f));
+        Fire.Ignite(center, Explosion.Radius);
+        AddRubble(Grid.BreakCracked(center, Explosion.Radius));
 
         foreach (var brazier in Braziers.Where(brazier => Explosion.Reaches(center, brazier.Bounds)))
         {
@@ -704,13 +704,13 @@ public sealed class Room
             if (enemy.Body.IsTargetable && Explosion.Reaches(center, enemy.Bounds))
             {
                 enemy.Body.BreakArmor();
-                enemy.TakeImpact(3, new KickImpact(AwayFrom(center, enemy.Bounds) * 200, 0.5f));
+                enemy.TakeImpact(Explosion.EnemyDamage, new KickImpact(AwayFrom(center, enemy.Bounds) * Explosion.KnockbackSpeed, Explosion.StunSeconds));
             }
         }
 
         if (Explosion.Reaches(center, player.Bounds))
         {
-            player.TakeDamage(1);
+            player.TakeDamage(Explosion.PlayerDamage);
         }
 
         foreach (var prop in Props)
@@ -773,10 +773,10 @@ public sealed class Room
         // Tiles are 16 pixels across. The left and top edges round down and the right and bottom
         // edges round up, so a partly covered tile still counts. For example, pixels 8 to 40 map
         // to tiles 0 to 2, a width of 3.
-        var left = (int)MathF.Floor(bounds.Left / 16f);
-        var top = (int)MathF.Floor(bounds.Top / 16f);
-        var right = (int)MathF.Ceiling(bounds.Right / 16f);
-        var bottom = (int)MathF.Ceiling(bounds.Bottom / 16f);
+        var left = (int)MathF.Floor(bounds.Left / CollisionGrid.TileSize);
+        var top = (int)MathF.Floor(bounds.Top / CollisionGrid.TileSize);
+        var right = (int)MathF.Ceiling(bounds.Right / CollisionGrid.TileSize);
+        var bottom = (int)MathF.Ceiling(bounds.Bottom / CollisionGrid.TileSize);
 
         return new Rectangle(left, top, right - left, bottom - top);
     }

@@ -74,8 +74,8 @@ public sealed class KeyboardGamePadInputReader
             || gamePad.DPad != default
             || sticks.Left.LengthSquared() >= InputSnapshot.DeadZone * InputSnapshot.DeadZone
             || sticks.Right.LengthSquared() >= InputSnapshot.DeadZone * InputSnapshot.DeadZone
-            || gamePad.Triggers.Left >= 0.2f
-            || gamePad.Triggers.Right >= 0.2f;
+            || gamePad.Triggers.Left >= InputSnapshot.DeadZone
+            || gamePad.Triggers.Right >= InputSnapshot.DeadZone;
     }
 
     private static Vector2 ReadMove(KeyboardState keyboard, GamePadState gamePad)

@@ -89,7 +89,7 @@ public sealed class ScriptedRoute
 
                     // Slows near the end so a frame's walk does not overshoot: with dt 1/60 and
                     // 0.5 pixel left, pace is 0.5 / (80 / 60) = 0.375.
-                    var pace = Math.Min(_speed, distance / (80f * dt));
+                    var pace = Math.Min(_speed, distance / (Entities.Player.WalkSpeed * dt));
                     return (target / distance * pace, InputButtons.None);
                 // With no player yet, a "to" holds in place without advancing or running its stall
                 // timer.

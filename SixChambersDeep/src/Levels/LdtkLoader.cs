@@ -103,10 +103,10 @@ public static class LdtkLoader
         int gridSize = layer.GetProperty("__gridSize").GetInt32();
         // Tile size is fixed at 16px here and in LevelData's pixel sizes, so any other grid size
         // is refused rather than misplaced.
-        if (gridSize != 16)
+        if (gridSize != CollisionGrid.TileSize)
             throw new InvalidDataException(
                 $"Level '{levelIdentifier}': '{CollisionLayer}' grid size is {gridSize}px; " +
-                $"expected {16}px.");
+                $"expected {CollisionGrid.TileSize}px.");
 
         int width = layer.GetProperty("__cWid").GetInt32();
         int height = layer.GetProperty("__cHei").GetInt32();
@@ -237,8 +237,8 @@ public sealed record LevelData(
     /// <summary>
     /// Assumes the 16px cells enforced in ReadIntGrid.
     /// </summary>
-    public int PixelWidth => Collision.Width * 16;
-    public int PixelHeight => Collision.Height * 16;
+    public int PixelWidth => Collision.Width * CollisionGrid.TileSize;
+    public int PixelHeight => Collision.Height * CollisionGrid.TileSize;
     /// <summary>
     /// World-space rectangle of the room, used for point lookups.
     /// </summary>

@@ -166,7 +166,7 @@ public static class TileMover
     private static float TileContact(Aabb box, Aabb target, bool positive, bool horizontal)
     {
         // Tile edges are assumed to sit on a 16 pixel grid.
-        float cell = 16f;
+        const float cell = CollisionGrid.TileSize;
 
         if (horizontal)
         {

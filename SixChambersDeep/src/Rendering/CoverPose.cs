@@ -49,7 +49,7 @@ public static class CoverPose
         {
             BanditState.Ducked => 0f,
             BanditState.Rising => Smooth(bandit.StateTime / 0.3f),
-            BanditState.Exposed => Smooth((0.5f - bandit.StateTime) / DuckSeconds),
+            BanditState.Exposed => Smooth((Bandit.ExposedTime - bandit.StateTime) / DuckSeconds),
             _ => 1f,
         };
     }

@@ -35,7 +35,7 @@ public static class GunPose
     /// Where the gun's muzzle is this frame — above the hitbox centre by <paramref name="height"/>,
     /// pushed out along the facing, so a bullet is born at the barrel rather than under it.
     /// </summary>
-    public static Vector2 Muzzle(Vector2 hitboxCenter, Direction8 aim, float height = 10f)
+    public static Vector2 Muzzle(Vector2 hitboxCenter, Direction8 aim, float height = StanceRules.StandingGunHeight)
     {
         // The reach is laid out along the facing's vector, then the height is taken off y because
         // screen y grows downward. With a unit vector, south gives a muzzle 4 below the centre,
