@@ -17,6 +17,6 @@ public static class GameVersion
     /// null-conditional falls through to "0.0.0".
     /// </summary>
     private static string Read() =>
-        typeof(GameVersion).Assembly.GetCustomAttribute<System.Reflection.AssemblyInformationalVersionAttribute>()
+        typeof(GameVersion).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()
             ?.InformationalVersion.Split('+')[0] ?? "0.0.0";
 }

@@ -36,7 +36,7 @@ public sealed class Loadout
         _owned.Add(round);
 
         // When all six hold Standard, the first new round goes to chamber 5.
-        var receiving = System.Array.LastIndexOf(_slots, ChamberType.Standard);
+        var receiving = Array.LastIndexOf(_slots, ChamberType.Standard);
 
         // With no Standard chamber left, the round is owned but not loaded.
         if (receiving >= 0)
@@ -62,7 +62,7 @@ public sealed class Loadout
         {
             // If the rolled round is already in this same slot, that slot is blanked and then
             // refilled below.
-            var holder = System.Array.IndexOf(_slots, rolled);
+            var holder = Array.IndexOf(_slots, rolled);
 
             if (holder >= 0)
                 _slots[holder] = ChamberType.Standard;

@@ -81,7 +81,6 @@ public sealed class EnemyBody
         if (IsArmored)
             return;
         Health -= amount;
-        HitFlashRemaining = HitFlashDuration;
         if (Health <= 0)
             IsDead = true;
     }

@@ -189,7 +189,7 @@ public sealed class Room
 
     static ToolType? ParseTool(EntityData entity)
     {
-        return Enum.TryParse<ToolType>(entity.GetString(ToolField), out var tool) ? tool : default(ToolType?);
+        return Enum.TryParse<ToolType>(entity.GetString(ToolField), out var tool) ? tool : null;
     }
 
     /// <summary>The sign within talking distance of the player; none while dead.</summary>
@@ -525,7 +525,7 @@ public sealed class Room
 
             // These checks short-circuit, so a bullet tries switches, then braziers, then props,
             // then enemies. It stops at the first one it hits.
-            var hitTarget = TryHitAny(bullet, Switches)
+            _ = TryHitAny(bullet, Switches)
                 || TryHitAny(bullet, Braziers)
                 || TryHitAny(bullet, Props)
                 || TryHitAny(bullet, Enemies);
@@ -550,7 +550,7 @@ public sealed class Room
                 bullet.Block();
             }
 
-            var struck = bullet.TryHit(player) || TryHitAny(bullet, Braziers) || TryHitAny(bullet, Props);
+            _ = bullet.TryHit(player) || TryHitAny(bullet, Braziers) || TryHitAny(bullet, Props);
 
             AddImpacts(bullet);
         }

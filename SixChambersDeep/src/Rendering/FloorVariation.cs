@@ -37,7 +37,7 @@ public static class FloorVariation
     {
         // The FNV-1a offset basis. Each step XORs in one UTF-16 char, then multiplies by the
         // prime; uint multiplication wraps, so the same identifier always gives the same seed.
-        var hash = unchecked((uint)2166136261);
+        uint hash = 2166136261;
         foreach (var c in identifier)
         {
             hash ^= c;

@@ -62,10 +62,10 @@ public static class GunPose
     public static int AimFrame(Direction8 aim, int frameCount)
     {
         var (suffix, _) = DirectionalSprites.For(aim);
-        var last = System.Math.Max(0, frameCount - 1);
+        var last = Math.Max(0, frameCount - 1);
         // A short animation stops at its last frame rather than indexing past it; a frameCount of
         // 0 or 1 always gives frame 0.
-        return System.Math.Clamp(AimFrames[suffix], 0, last);
+        return Math.Clamp(AimFrames[suffix], 0, last);
     }
 
     /// <summary>A position raised by an elevation.</summary>
