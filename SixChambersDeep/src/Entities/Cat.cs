@@ -87,8 +87,8 @@ public sealed class Cat
 
     private void Walk(float dt, CollisionGrid grid, Aabb? player, IReadOnlyList<Aabb> obstacles)
     {
-        var units = _target - Bounds.Position;
-        var distance = units.Length();
+        var toTarget = _target - Bounds.Position;
+        var distance = toTarget.Length();
         if (distance <= Arrived)
         {
             StandUp();
@@ -96,18 +96,18 @@ public sealed class Cat
         }
 
         // The step is capped at the distance left, so she stops on the target rather than past it.
-        var velocity = units / distance * MathF.Min(_speed * dt, distance);
+        var velocity = toTarget / distance * MathF.Min(_speed * dt, distance);
         // A near-vertical step leaves her facing as she was.
         if (MathF.Abs(velocity.X) > .01f)
             FacingLeft = velocity.X < 0f;
 
         // The player blocks her walk as the obstacles do.
-        List<Aabb> blocked = player is { } asker
-            ? [.. obstacles, asker]
+        List<Aabb> blocked = player is { } playerBox
+            ? [.. obstacles, playerBox]
             : obstacles.ToList();
         var before = Bounds.Position;
-        var moving = TileMover.Move(grid, Bounds, velocity, MovementRules.Walker, obstacles: blocked);
-        Bounds = Bounds with { X = moving.Position.X, Y = moving.Position.Y };
+        var moved = TileMover.Move(grid, Bounds, velocity, MovementRules.Walker, obstacles: blocked);
+        Bounds = Bounds with { X = moved.Position.X, Y = moved.Position.Y };
         var ground = Vector2.Distance(before, Bounds.Position);
         WalkDistance += ground;
         // Moving less than a quarter of the intended step counts as stuck; StuckSeconds of that in
@@ -144,14 +144,14 @@ public sealed class Cat
         _speed = StrollSpeed;
 
         // Sometimes she goes to sit beside the player.
-        if (player is { } asker && Vector2.Distance(asker.Center, Bounds.Center) is var near and < VisitRange
+        if (player is { } playerBox && Vector2.Distance(playerBox.Center, Bounds.Center) is < VisitRange
             and > 36f && _random.NextDouble() < VisitChance)
         {
             // The distance is over 36 here, so this direction is never zero.
-            var beside = Vector2.Normalize(Bounds.Center - asker.Center);
+            var beside = Vector2.Normalize(Bounds.Center - playerBox.Center);
             // Adding Position minus Center turns the wanted center into a top-left corner, which
             // is what targets use.
-            if (TrySetTarget(grid, asker.Center + beside * VisitReach - Bounds.Center + Bounds.Position))
+            if (TrySetTarget(grid, playerBox.Center + beside * VisitReach - Bounds.Center + Bounds.Position))
                 return true;
         }
 
@@ -197,13 +197,13 @@ public sealed class Cat
     /// </summary>
     private bool TrySetTarget(CollisionGrid grid, Vector2 target)
     {
-        var line = Bounds.Position;
+        var start = Bounds.Position;
         // Samples every quarter tile, the last exactly at the target; a target where she already
         // stands gives zero samples and is taken.
-        var steps = (int)MathF.Ceiling(Vector2.Distance(line, target) / (CollisionGrid.TileSize * .25f));
+        var steps = (int)MathF.Ceiling(Vector2.Distance(start, target) / (CollisionGrid.TileSize * .25f));
         for (var step = 1; step <= steps; step++)
         {
-            var at = Vector2.Lerp(line, target, (float)step / steps);
+            var at = Vector2.Lerp(start, target, (float)step / steps);
             // Only the grid is checked here; obstacles and the player are met later, in Walk.
             if (grid.Overlaps(Bounds with { X = at.X, Y = at.Y }, MovementRules.Walker))
                 return false;

@@ -232,23 +232,23 @@ public sealed class GymScene
 
     private void TryLeaveRoom(Vector2 move)
     {
-        var b = Player.Bounds;
+        var bounds = Player.Bounds;
         var level = Room.Level;
 
         var outward = Vector2.Zero;
-        if (move.X < 0 && b.Left <= EdgeTouch)
+        if (move.X < 0 && bounds.Left <= EdgeTouch)
         {
             outward = -Vector2.UnitX;
         }
-        else if (move.X > 0 && b.Right >= level.PixelWidth - EdgeTouch)
+        else if (move.X > 0 && bounds.Right >= level.PixelWidth - EdgeTouch)
         {
             outward = Vector2.UnitX;
         }
-        else if (move.Y < 0 && b.Top <= EdgeTouch)
+        else if (move.Y < 0 && bounds.Top <= EdgeTouch)
         {
             outward = -Vector2.UnitY;
         }
-        else if (move.Y > 0 && b.Bottom >= level.PixelHeight - EdgeTouch)
+        else if (move.Y > 0 && bounds.Bottom >= level.PixelHeight - EdgeTouch)
         {
             outward = Vector2.UnitY;
         }
@@ -261,20 +261,20 @@ public sealed class GymScene
         var here = level.WorldPosition.ToVector2();
         // Probes one player width past the edge from the player's centre, in world space, so the
         // room found is the one directly beyond where the player is crossing.
-        var probe = here + b.Center + outward * Player.HitboxSize;
+        var probe = here + bounds.Center + outward * Player.HitboxSize;
         var next = _world.FindLevelAt(probe);
 
         if (next is null)
         {
             // Nothing beyond this edge: the trial is cleared.
             ClearFlashRemaining = ClearFlashDuration;
-            Sounds.Add(new SoundEvent(SoundCue.GymClear, b.Center));
+            Sounds.Add(new SoundEvent(SoundCue.GymClear, bounds.Center));
             return;
         }
 
         // Keeps the player's world position and re-expresses it in the new room's coordinates,
         // then clamps it so the arrival is fully inside with a margin.
-        var offset = here + b.Position - next.WorldPosition.ToVector2();
+        var offset = here + bounds.Position - next.WorldPosition.ToVector2();
         var entry = Vector2.Clamp(offset,
             new Vector2(EntryMargin),
             new Vector2(next.PixelWidth - Player.HitboxSize - EntryMargin,

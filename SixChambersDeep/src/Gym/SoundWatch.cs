@@ -172,8 +172,8 @@ internal sealed class SoundWatch
         }
 
         // Triggers that have come on since the last cycle.
-        foreach (ShootSwitch shot in room.Switches.Where(sw => sw.IsActive && !_active.Contains(sw)))
-            sounds.Add(new SoundEvent(SoundCue.SwitchClick, shot.Bounds.Center));
+        foreach (ShootSwitch sw in room.Switches.Where(sw => sw.IsActive && !_active.Contains(sw)))
+            sounds.Add(new SoundEvent(SoundCue.SwitchClick, sw.Bounds.Center));
 
         foreach (Brazier brazier in room.Braziers.Where(brazier => brazier.IsLit && !_active.Contains(brazier)))
             sounds.Add(new SoundEvent(SoundCue.BrazierLight, brazier.Bounds.Center));

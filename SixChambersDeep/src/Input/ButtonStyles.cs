@@ -40,8 +40,8 @@ public static class ButtonStyles
         string lowerIdentifier = (identifier ?? "").ToLowerInvariant();
         // Identifiers shorter than 12 characters have no vendor field; they get an empty string,
         // which matches no vendor and so gives Xbox.
-        string product = lowerIdentifier.Length >= 12 ? lowerIdentifier.Substring(8, 4) : "";
-        return product switch
+        string vendor = lowerIdentifier.Length >= 12 ? lowerIdentifier.Substring(8, 4) : "";
+        return vendor switch
         {
             SonyVendor => ButtonStyle.PlayStation,
             NintendoVendor => ButtonStyle.Nintendo,
