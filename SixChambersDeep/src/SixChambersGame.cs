@@ -10,7 +10,7 @@ using SixChambersDeep.Rendering;
 namespace SixChambersDeep;
 
 /// <summary>
-/// Thin MonoGame shell per ADR 0003: loads content, reads input, applies display
+/// Thin MonoGame shell: loads content, reads input, applies display
 /// settings, and draws the frame. All game decisions live in <see cref="GameFlow"/>.
 /// </summary>
 public class SixChambersGame : Game
@@ -159,7 +159,7 @@ public class SixChambersGame : Game
         base.Update(gameTime);
     }
 
-    /// <summary>ADR 0004: F11 and Alt+Enter fullscreen/windowed; M mutes the sound.</summary>
+    /// <summary>F11 and Alt+Enter fullscreen/windowed; M mutes the sound.</summary>
     private void HandleWindowKeys()
     {
         var keys = Keyboard.GetState();
@@ -270,7 +270,7 @@ public class SixChambersGame : Game
         ScreenRenderer.Draw(_spriteBatch, _pixel, _flow, _sprites);
         _spriteBatch.End();
 
-        // 2) Integer scale + letterbox onto the back buffer (ADR 0004).
+        // 2) Integer scale + letterbox onto the back buffer.
         if (!string.IsNullOrEmpty(_screenshotPath) && _updates >= _screenshotFrame)
         {
             // Catch the virtual-resolution composition on its configured pass before

@@ -1,7 +1,7 @@
 namespace SixChambersDeep.Rendering;
 
 /// <summary>
-/// Where the 320x180 virtual screen lands on the back buffer (ADR 0004): scaled by the largest
+/// Where the 320x180 virtual screen lands on the back buffer: scaled by the largest
 /// whole number that fits, at least 1, and centred, so pixels stay square and the rest is letterbox.
 /// </summary>
 public static class ViewportScaler

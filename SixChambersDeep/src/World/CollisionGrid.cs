@@ -5,7 +5,7 @@ namespace SixChambersDeep.World;
 
 /// <summary>
 /// Tile collision grid, 16px cells in room-local pixel coordinates with the
-/// origin at the top-left (ADR 0003), y growing downward.
+/// origin at the top-left, y growing downward.
 ///
 /// Everything outside the grid reads as <see cref="TileType.Solid"/>, which
 /// makes room bounds a solid frame without special-casing in entity code.
@@ -52,7 +52,7 @@ public sealed class CollisionGrid
 
     public bool IsInBounds(int x, int y) => x >= 0 && y >= 0 && x < Width && y < Height;
 
-    /// <summary>A deep copy; level state is mutable for destructible tiles (ADR 0003).</summary>
+    /// <summary>A deep copy; level state is mutable for destructible tiles.</summary>
     public CollisionGrid Clone()
     {
         var copy = new CollisionGrid(Width, Height);

@@ -2,7 +2,7 @@ namespace SixChambersDeep.World;
 
 /// <summary>
 /// The handful of tile-blocking predicates the movement systems share.
-/// Tile semantics by body class (ADR 0003).
+/// Tile semantics by body class.
 /// </summary>
 public static class MovementRules
 {
@@ -12,9 +12,9 @@ public static class MovementRules
     /// <summary>Sliding: solid stone, low cover and cracked tiles block; pits let the body pass.</summary>
     public static readonly Func<TileType, bool> SlidingBody = static tile => tile is TileType.Solid or TileType.LowCover or TileType.Cracked;
 
-    /// <summary>Rope: the same blocking set as a bullet (ADR 0003) — solid and cracked tiles.</summary>
+    /// <summary>Rope: the same blocking set as a bullet — solid and cracked tiles.</summary>
     public static readonly Func<TileType, bool> Rope = static tile => tile is TileType.Solid or TileType.Cracked;
 
-    /// <summary>Bullets (ADR 0003): solid and cracked tiles.</summary>
+    /// <summary>Bullets: solid and cracked tiles.</summary>
     public static readonly Func<TileType, bool> Bullet = static tile => tile is TileType.Solid or TileType.Cracked;
 }
