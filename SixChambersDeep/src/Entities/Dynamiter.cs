@@ -83,7 +83,7 @@ public sealed class Dynamiter : IEnemy, IKickable, IShootable, IPullable, ILasso
 
         // The first wait is drawn here too, so a new dynamiter waits before its first throw: 2
         // seconds unseeded, or 1.5 to 2.6 seconds seeded.
-        WaitDuration = Between(MinWaitTime, MaxWaitTime, 2f);
+        WaitDuration = Between(MinWaitTime, MaxWaitTime, WaitTime);
     }
 
     public EnemyBody Body { get; }
@@ -138,7 +138,7 @@ public sealed class Dynamiter : IEnemy, IKickable, IShootable, IPullable, ILasso
 
     public bool IsBeingPulled => Body.IsBeingPulled;
 
-    public float PullDeceleration => 500f;
+    public float PullDeceleration => EnemyBody.KnockbackDeceleration;
 
     public void ReceivePull(Vector2 velocity)
     {
@@ -270,7 +270,7 @@ public sealed class Dynamiter : IEnemy, IKickable, IShootable, IPullable, ILasso
     {
         // Dividing by 16 gives the player's tile, so the path is rebuilt per tile rather than per
         // frame.
-        Point playerCell = (player.Bounds.Center / 16f).ToPoint();
+        Point playerCell = (player.Bounds.Center / CollisionGrid.TileSize).ToPoint();
         if (_way is null || playerCell != _wayTo)
         {
             // The path is rebuilt whenever the player moves to another tile.
@@ -340,7 +340,7 @@ public sealed class Dynamiter : IEnemy, IKickable, IShootable, IPullable, ILasso
         // A new wait gets a new duration.
         if (next == DynamiterState.Wait)
         {
-            WaitDuration = Between(MinWaitTime, MaxWaitTime, 2f);
+            WaitDuration = Between(MinWaitTime, MaxWaitTime, WaitTime);
         }
     }
 

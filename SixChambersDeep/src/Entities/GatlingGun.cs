@@ -185,7 +185,7 @@ public sealed class GatlingGunner : IEnemy, IKickable, IShootable, IPullable, IL
 
     public bool IsBeingPulled => Body.IsBeingPulled;
 
-    public float PullDeceleration => 500f;
+    public float PullDeceleration => EnemyBody.KnockbackDeceleration;
 
     public void ReceivePull(Vector2 velocity)
     {

@@ -162,7 +162,7 @@ public sealed class MaVarmint : IEnemy, IKickable, IShootable, IPullable, ILasso
 
     public bool CanBePulled => !Untouchable;
     public bool IsBeingPulled => Body.IsBeingPulled;
-    public float PullDeceleration => 500f;
+    public float PullDeceleration => EnemyBody.KnockbackDeceleration;
 
     public void ReceivePull(Vector2 velocity)
     {
